@@ -4,7 +4,6 @@ using System.Windows.Forms;
 using System.Windows;
 using Brimerix.UiCommon;
 using Brimerix.Swig;
-using static Brimerix.Swig.btinput.BtPeerInputDevice;
 using Brimerix.Errors;
 using Brimerix.Ipc;
 using System.Threading.Tasks;

@@ -130,7 +130,7 @@ namespace Brimerix.Input
                             await StopCapturing();
                             break;
                         }
-                    case (nameof(SetKeyboardShortcut)):
+                    case (nameof(IInputCapturer.SetKeyboardShortcut)):
                         {
                             if (!message.TryGetValueTyped<ValueSet>("param1", out ValueSet modifiersVs))
                             {
@@ -168,7 +168,7 @@ namespace Brimerix.Input
                             });
                             break;
                         }
-                    case (nameof(SetPriorities)):
+                    case (nameof(IInputCapturer.SetPriorities)):
                         {
                             // process priority 
                             if (!message.TryGetValueTyped<ValueSet>("param1", out ValueSet processPriorityVs))

@@ -1,17 +1,13 @@
 using Brimerix.AppService;
 using Brimerix.Collections;
-using Brimerix.Diagnostics;
-using Brimerix.Dip;
 using Brimerix.Ipc;
 using Brimerix.UiCommon;
 using System;
 using Windows.Foundation.Collections;
 using static Brimerix.Bluetooth.Threading.BtThreading;
-using Brimerix.UiCommon.Diagnostics;
 using System.Diagnostics;
 using System.Runtime.InteropServices;
 using static Brimerix.Win32.WinFunctions;
-using Windows.System.Threading;
 using System.Threading;
 using Brimerix.Threading;
 using System.Timers;

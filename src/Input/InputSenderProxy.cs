@@ -11,7 +11,6 @@ using System.Diagnostics;
 using static Brimerix.Win32.WinFunctions;
 using static InputPassthrough.VirtualVkKeyboard;
 using InputPassthrough;
-using Windows.System.Threading;
 using System.Threading;
 using Brimerix.Threading;
 
