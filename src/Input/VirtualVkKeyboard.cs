@@ -1,7 +1,8 @@
 namespace InputPassthrough
 {
     /// <summary>
-    /// Windows' virtual-key codes and scan codes of the keys that ScanCodeConverter treats apart.
+    /// Windows' virtual-key codes and scan codes of the keys that ScanCodeConverter and
+    /// InputCapturer treat apart.
     /// </summary>
     public static class VirtualVkKeyboard
     {
@@ -21,8 +22,11 @@ namespace InputPassthrough
         public const uint VK_RWIN = 0x5C;
         public const uint VK_APPS = 0x5D;
         public const uint VK_DIVIDE = 0x6F;
+        public const uint VK_LSHIFT = 0xA0;
+        public const uint VK_RSHIFT = 0xA1;
         public const uint VK_LCONTROL = 0xA2;
         public const uint VK_RCONTROL = 0xA3;
+        public const uint VK_LMENU = 0xA4;
         public const uint VK_RMENU = 0xA5;
 
         public const uint SC_LCONTROL = 0x1D;
