@@ -58,6 +58,10 @@ namespace Brimerix.Input
                             Exception exception = null;
                             try
                             {
+                                // A break below leaves this loop, not the switch, so the reply
+                                // after the try is still sent.
+                                do
+                                {
                                 if (!message.TryGetValueTyped<ValueSet>("param1", out ValueSet remoteAddressVs))
                                 {
                                     Logger.Log(level_enum.WARN, "No param1");
@@ -106,6 +110,7 @@ namespace Brimerix.Input
                                 // The edge ints are cast to RectangleEdge unchecked, so an
                                 // out-of-range number becomes an enum value with no named member.
                                 succeeded = await StartCapturing(isIos, (RectangleEdge)localEdge, (RectangleEdge)remoteEdge, wakeupTimeout);
+                                } while (false);
                             }
                             catch (Exception ex)
                             {

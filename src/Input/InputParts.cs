@@ -1,4 +1,6 @@
 using Brimerix.InputWrapper;
+using Brimerix.Ipc;
+using Brimerix.Swig.bluetooth;
 using Brimerix.Win32;
 using Brimerix.Win32.Hooks;
 
@@ -23,6 +25,17 @@ namespace Brimerix.Input
             AutoExiter = new CursorAutoExiter(PositionAnalyzer, Transitioner, Capturer);
             // It keeps itself alive through the capturer's events.
             new InputFocusAnalyzer(Capturer, Sender, screen, Transitioner);
+        }
+
+        /// <summary>
+        /// Lets the companion app steer these classes through the pipe.
+        /// </summary>
+        public void Serve(IIpcConnectableDuplexPipe pipe, BluetoothPeerManager btPeerManager)
+        {
+            new InputCapturerProxy(pipe, Capturer, Sender, Transitioner, AutoExiter);
+            new InputSenderProxy(pipe, Sender, Transitioner);
+            new CursorAnalyzerProxy(pipe, PositionAnalyzer, MouseModifier, CursorPlane, Transitioner);
+            new DriverIpcHandler(pipe, btPeerManager);
         }
 
         public InputCapturer Capturer { get; }
