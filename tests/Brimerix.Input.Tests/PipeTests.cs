@@ -5,6 +5,7 @@ using System.Windows;
 using Brimerix.Geometry;
 using Microsoft.Win32;
 using Newtonsoft.Json.Linq;
+using WebphoneBtPwa.WebObjects.Drivers;
 using Windows.Foundation.Collections;
 using Xunit;
 using static InputPassthrough.VirtualVkKeyboard;
@@ -103,7 +104,7 @@ namespace Brimerix.Input.Tests
         [Fact]
         public void DriverVerifierRepliesTheHidDriversPathAndCheck()
         {
-            const string key = @"SYSTEM\CurrentControlSet\Services\IntelBTHIDDriver";
+            string key = DriverVerifierConstants.HID_DRIVER_REG_PATH;
             using (var client = new PipeClient())
             {
                 try
