@@ -65,9 +65,6 @@ namespace Brimerix.Input
                                 if (!message.TryGetValueTyped<ValueSet>("param1", out ValueSet remoteAddressVs))
                                 {
                                     Logger.Log(level_enum.WARN, "No param1");
-                                    // In C# a break inside try leaves the switch case; the
-                                    // finally-style code below still runs because it follows the
-                                    // try/catch within the same case block.
                                     break;
                                 }
                                 // Despite the log text, this value is a bool telling the sender

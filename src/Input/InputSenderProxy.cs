@@ -60,9 +60,7 @@ namespace Brimerix.Input
                         }
                     );
                     await response.Invoke(new ValueSet() { { "result", ok ? 0 : -1 } });
-                    // This case has already replied, yet the break still leads to the shared reply
-                    // below, so AllowSending gets two responses.
-                    break;
+                    return;
 
                 case "StopSendingMouse":
                     {

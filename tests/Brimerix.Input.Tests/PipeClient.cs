@@ -104,6 +104,17 @@ namespace Brimerix.Input.Tests
             }
         }
 
+        /// <summary>
+        /// Whether a received line that matches is there, not taken yet.
+        /// </summary>
+        public bool Holds(Func<JObject, bool> match)
+        {
+            lock (_received)
+            {
+                return _received.Any(match);
+            }
+        }
+
         public JObject TakeEvent(string name) => (JObject)Take(json => (string)json["message"]?["event"] == name)["message"];
 
         public static void WaitUntil(Func<bool> condition)

@@ -63,7 +63,8 @@ namespace Brimerix.Input.Tests
             {
                 var rig = client.Rig;
                 client.Call("InputCapturer", "StartCapturing", false, Right, Left, 0);
-                Assert.Equal(0, (int)client.Call("InputSender", "AllowSending")["result"]);
+                int allowing = client.Send("InputSender", "AllowSending");
+                Assert.Equal(0, (int)client.Take(json => (int?)json["id"] == allowing)["response"]["result"]);
                 Assert.True(rig.Parts.Sender.Started);
 
                 rig.CrossRightEdge();
@@ -73,6 +74,8 @@ namespace Brimerix.Input.Tests
                 Assert.Equal((1919, 270), (rig.Api.Cursor.x, rig.Api.Cursor.y));
                 Assert.Equal(new JObject { { "class", "InputSender" }, { "event", "SendingMouseChanged" }, { "Sending", false } },
                     client.TakeEvent("SendingMouseChanged"), JToken.EqualityComparer);
+                // AllowSending replied once: no second reply with its id came in the meantime.
+                Assert.False(client.Holds(json => (int?)json["id"] == allowing));
             }
         }
 
