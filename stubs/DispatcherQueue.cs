@@ -46,7 +46,6 @@ namespace Windows.System
         private readonly Thread _thread;
         // The thread's message loop on Windows; null under Mono.
         private readonly Dispatcher _messageLoop;
-        private bool _shutDown;
 
         internal DispatcherQueue()
         {
@@ -74,7 +73,7 @@ namespace Windows.System
             {
                 lock (_stopped)
                 {
-                    if (_shutDown)
+                    if (_handlers.IsAddingCompleted)
                     {
                         return false;
                     }
@@ -95,16 +94,11 @@ namespace Windows.System
 
         internal Task Shutdown()
         {
-            if (_messageLoop == null)
-            {
-                _handlers.CompleteAdding();
-                return _stopped.Task;
-            }
             lock (_stopped)
             {
+                _handlers.CompleteAdding();
                 // At the handlers' priority, so the ones queued before it run first.
-                _shutDown = true;
-                _messageLoop.BeginInvokeShutdown(DispatcherPriority.Normal);
+                _messageLoop?.BeginInvokeShutdown(DispatcherPriority.Normal);
             }
             return _stopped.Task;
         }
