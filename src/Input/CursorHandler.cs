@@ -27,8 +27,8 @@ namespace Brimerix.Input
 
         /// <summary>
         /// Clamps a coordinate along the edge to the bounds of the capturing screen: y for LEFT or
-        /// RIGHT, x for TOP or BOTTOM. Bottom and Right are exclusive bounds of Rectangle, so they
-        /// can be returned one past the last pixel.
+        /// RIGHT, x for TOP or BOTTOM. Bottom and Right are exclusive bounds of Rectangle, so a
+        /// coordinate at or past them becomes the last pixel.
         /// </summary>
         public int ClipCoordinate(RectangleEdge edge, int coordinate)
         {
@@ -36,12 +36,12 @@ namespace Brimerix.Input
             {
                 case RectangleEdge.LEFT:
                 case RectangleEdge.RIGHT:
-                    if (coordinate > _screen.ScreenRectangle.Bottom) return _screen.ScreenRectangle.Bottom;
+                    if (coordinate >= _screen.ScreenRectangle.Bottom) return _screen.ScreenRectangle.Bottom - 1;
                     if (coordinate < _screen.ScreenRectangle.Top) return _screen.ScreenRectangle.Top;
                     break;
                 case RectangleEdge.TOP:
                 case RectangleEdge.BOTTOM:
-                    if (coordinate > _screen.ScreenRectangle.Right) return _screen.ScreenRectangle.Right;
+                    if (coordinate >= _screen.ScreenRectangle.Right) return _screen.ScreenRectangle.Right - 1;
                     if (coordinate < _screen.ScreenRectangle.Left) return _screen.ScreenRectangle.Left;
                     break;
             }
@@ -155,9 +155,9 @@ namespace Brimerix.Input
             }
 
             var inputs = new List<CursorReference.INPUT>();
-            // Step size is at least 50 pixels, or about a tenth of the distance plus one. Example:
-            // moving x from 100 to 1100 gives max(50, 101) = 101, which takes 10 steps.
-            int maxMove = Math.Max(50, x.HasValue ? (x.Value - rc.x) / CURSOR_VISIBILITY_RETRIES + 1 : (y.Value - rc.y) / CURSOR_VISIBILITY_RETRIES + 1);
+            // Step size is at least 50 pixels, or about a tenth of the distance plus one, either way.
+            // Example: moving x from 100 to 1100 gives max(50, 101) = 101, which takes 10 steps.
+            int maxMove = Math.Max(50, x.HasValue ? Math.Abs(x.Value - rc.x) / CURSOR_VISIBILITY_RETRIES + 1 : Math.Abs(y.Value - rc.y) / CURSOR_VISIBILITY_RETRIES + 1);
             Logger.Log($"Current cursor pos is ({rc.x}, {rc.y}). MaxMove={maxMove}");
             int dest = x.HasValue ? rc.x : rc.y;
 

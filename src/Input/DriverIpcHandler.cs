@@ -69,9 +69,7 @@ namespace Brimerix.Input
                         Logger.Log(level_enum.error, "No driver name in value");
                         return;
                     }
-                    // Not awaited, so the reply may be sent after this handler returns, and any
-                    // exception thrown while sending it is not observed here.
-                    HandleGetBuildVersion(driverName, response);
+                    await HandleGetBuildVersion(driverName, response);
                     break;
                 default:
                     Logger.Log(level_enum.error, "Unspported function " + fn);

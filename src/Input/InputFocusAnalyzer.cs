@@ -62,30 +62,29 @@ namespace Brimerix.Input
                                 (currentY > _screen.ScreenRectangle.Top) &&
                                 (currentY < _screen.ScreenRectangle.Bottom));
                             exitPositionX = 1;
-                            // Entry point as a fraction along the edge, e.g. y 540 on a 1080-high
-                            // screen gives 0.5. It divides by Height without subtracting Top, so
-                            // it only matches that fraction when the rectangle starts at 0.
-                            exitPositionY = (float)currentY / (float)_screen.ScreenRectangle.Height;
+                            // Entry point as a fraction along the edge from the screen's Top, e.g.
+                            // y 540 on a 1080-high screen at 0 gives 0.5.
+                            exitPositionY = (float)(currentY - _screen.ScreenRectangle.Top) / (float)_screen.ScreenRectangle.Height;
                             break;
                         case RectangleEdge.Left:
                             exit = ((currentX < _screen.ScreenRectangle.Left) &&
                                 (currentY > _screen.ScreenRectangle.Top) &&
                                 (currentY < _screen.ScreenRectangle.Bottom));
                             exitPositionX = 0;
-                            exitPositionY = (float)currentY / (float)_screen.ScreenRectangle.Height;
+                            exitPositionY = (float)(currentY - _screen.ScreenRectangle.Top) / (float)_screen.ScreenRectangle.Height;
                             break;
                         case RectangleEdge.Down:
                             exit = ((currentY > _screen.ScreenRectangle.Bottom) &&
                                 (currentX > _screen.ScreenRectangle.Left) &&
                                 (currentX < _screen.ScreenRectangle.Right));
-                            exitPositionX = (float)currentX / (float)_screen.ScreenRectangle.Width;
+                            exitPositionX = (float)(currentX - _screen.ScreenRectangle.Left) / (float)_screen.ScreenRectangle.Width;
                             exitPositionY = 1;
                             break;
                         case RectangleEdge.Up:
                             exit = ((currentY < _screen.ScreenRectangle.Top) &&
                                 (currentX > _screen.ScreenRectangle.Left) &&
                                 (currentX < _screen.ScreenRectangle.Right));
-                            exitPositionX = (float)currentX / (float)_screen.ScreenRectangle.Width;
+                            exitPositionX = (float)(currentX - _screen.ScreenRectangle.Left) / (float)_screen.ScreenRectangle.Width;
                             exitPositionY = 0;
                             break;
                     }

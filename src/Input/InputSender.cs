@@ -111,6 +111,8 @@ namespace Brimerix.Input
             // timer call is null-guarded.
             if (_wakeupTimeout > 0)
             {
+                // A retry after a failed start replaces the timer of the earlier try.
+                _wakeupTimer?.Dispose();
                 _wakeupTimer = new System.Timers.Timer(_wakeupTimeout);
                 _wakeupTimer.Elapsed += WakeupTimer_Elapsed;
                 // Called before the provider is created, so this first nudge may find

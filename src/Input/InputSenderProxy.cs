@@ -66,11 +66,11 @@ namespace Brimerix.Input
                     {
                         if (message.TryGetValueTyped("param1", out ValueSet checkValue))
                         {
-                            // A missing coordinate still reaches the common reply below and
-                            // answers with success.
+                            // A missing coordinate reaches the common reply below as a failure.
                             if (!checkValue.TryGetValueTyped("value", out double coordinate))
                             {
                                 Logger.Log(level_enum.error, $"No coordinate in value");
+                                ok = false;
                                 break;
                             }
                             // The coordinate is passed as given, and the transition back to local
@@ -80,6 +80,7 @@ namespace Brimerix.Input
                         else
                         {
                             Logger.Log(level_enum.error, $"No param1");
+                            ok = false;
                         }
                         break;
                     }

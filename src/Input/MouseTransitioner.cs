@@ -65,7 +65,16 @@ namespace Brimerix.Input
             _cursorHandler.Lock();
             _cursorHandler.Hide();
             SendMouseToEntryPosition(normalizedExitXPos, normalizedExitYPos);
-            return _inputSender.StartSendingMouse();
+            if (_inputSender.StartSendingMouse())
+            {
+                return true;
+            }
+
+            // Sending did not start, so the PC keeps the cursor and the next crossing tries again.
+            _mouseAtRemote = false;
+            _cursorHandler.Unlock();
+            _cursorHandler.Show();
+            return false;
         }
 
         public void TransitionToLocal(double? normalizedCoordinate)

@@ -37,12 +37,11 @@ namespace Brimerix.Input
         /// </summary>
         private Rectangle GetScreenRect(Screen scr)
         {
-           
-            Logger.Log($"Name: {scr.DeviceName}, bounds={scr.Bounds}");
             if (scr == null)
             {
                 return Rectangle.Empty;
             }
+            Logger.Log($"Name: {scr.DeviceName}, bounds={scr.Bounds}");
             Rectangle screenRc = Rectangle.Empty;
             // The previous DPI awareness is restored after enumeration, because this setting
             // applies to the whole calling thread.

@@ -62,16 +62,18 @@ namespace Brimerix.Threading
             }, handleError);
         }
         /// <summary>
-        /// With serialization on, the returned task finishes with the action's result or exception;
-        /// otherwise it finishes immediately with default(T), before the action has run.
+        /// With serialization on, the returned task finishes with the action's result or exception,
+        /// and fails if the queue is shut down; otherwise it finishes immediately with default(T),
+        /// before the action has run.
         /// </summary>
         public Task<T> InvokeAsync<T>(Func<Task<T>> action, bool handleError = true)
         {
             var returnedCompletion = new TaskCompletionSource<T>();
             var taskCompletion = new TaskCompletionSource<bool>();
 
-            // TryEnqueue returns false when the queue is shutting down; in that case the item is
-            // never tracked and never runs.
+            // Tracked before it is queued, so the item cannot remove itself before it is added.
+            AddPendingTask(taskCompletion.Task);
+            // TryEnqueue returns false when the queue is shutting down; the item then never runs.
             var task = _dispatcher.DispatcherQueue.TryEnqueue(async () =>
             {
                 try
@@ -105,11 +107,13 @@ namespace Brimerix.Threading
                 }
             });
 
-            // The item may already have run and removed itself before this line, so a finished
-            // task can be added after its removal and stay in the list.
-            if (task)
+            if (!task)
             {
-                AddPendingTask(taskCompletion.Task);
+                RemovePendingTask(taskCompletion.Task);
+                if (_serializeInvocationsAndErrorPropagation)
+                {
+                    returnedCompletion.SetException(new InvalidOperationException($"Dispatcher {_name} is shut down"));
+                }
             }
 
             if (!_serializeInvocationsAndErrorPropagation)

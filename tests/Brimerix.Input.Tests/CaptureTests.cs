@@ -50,6 +50,20 @@ namespace Brimerix.Input.Tests
         }
 
         [Fact]
+        public void AFailedStartOfSendingLeavesTheCursorFreeAndTheNextCrossingTriesAgain()
+        {
+            var rig = Started();
+            rig.Parts.Sender.Stop();
+            Assert.False(rig.Parts.Transitioner.TransitionToRemote(1, 0.5));
+            Assert.Null(rig.Api.Clip);
+            Assert.True(rig.Api.ShowCount >= 0);
+
+            Assert.True(rig.Parts.Transitioner.AllowTransitionToRemote());
+            rig.CrossRightEdge();
+            Assert.True(rig.Parts.Sender.SendingMouse);
+        }
+
+        [Fact]
         public void WhileForwardingMovesClicksWheelAndKeysArriveAsHidReports()
         {
             var rig = Started(isIos: true);

@@ -5,6 +5,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Brimerix.Bluetooth.Threading;
 using Brimerix.Geometry;
+using Brimerix.Threading;
 using Xunit;
 using static InputPassthrough.VirtualVkKeyboard;
 
@@ -40,6 +41,13 @@ namespace Brimerix.Input.Tests
             var error = await Assert.ThrowsAsync<InvalidOperationException>(
                 () => BtThreading.PostAsync(async () => throw new InvalidOperationException("boom")));
             Assert.Equal("boom", error.Message);
+
+            // Work posted after a shut-down fails rather than never finishing.
+            var dispatcher = new DedicatedDispatcher("Test", serializeInvocations: true);
+            await dispatcher.Quit();
+            var late = dispatcher.InvokeAsync(async () => 1);
+            Assert.Same(late, await Task.WhenAny(late, Task.Delay(5000)));
+            Assert.True(late.IsFaulted);
         }
 
         [Fact]
