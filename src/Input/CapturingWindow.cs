@@ -138,15 +138,15 @@ namespace Brimerix.Input
 
         /// <summary>
         /// Builds a strip WINDOW_STRIP_SIZE pixels thick on the chosen edge of rc, spanning its
-        /// full other side. Example: RIGHT edge of 0,0,1920x1080 gives left 1910, top 0, width 10,
-        /// height 1080. Any edge other than LEFT or RIGHT gives a horizontal strip.
+        /// full other side. Example: Right edge of 0,0,1920x1080 gives left 1910, top 0, width 10,
+        /// height 1080. Any edge other than Left or Right gives a horizontal strip.
         /// </summary>
         private Rectangle AdjustToRectangle(RectangleEdge edge, Rectangle rc)
         {
-            int left = (edge == RectangleEdge.RIGHT) ? (rc.Left + rc.Width - WINDOW_STRIP_SIZE) : rc.Left;
-            int top = (edge == RectangleEdge.BOTTOM) ? (rc.Top + rc.Height - WINDOW_STRIP_SIZE) : rc.Top;
-            int width = (edge == RectangleEdge.LEFT || edge == RectangleEdge.RIGHT) ? WINDOW_STRIP_SIZE : rc.Width;
-            int height = (edge == RectangleEdge.LEFT || edge == RectangleEdge.RIGHT) ? rc.Height : WINDOW_STRIP_SIZE;
+            int left = (edge == RectangleEdge.Right) ? (rc.Left + rc.Width - WINDOW_STRIP_SIZE) : rc.Left;
+            int top = (edge == RectangleEdge.Bottom) ? (rc.Top + rc.Height - WINDOW_STRIP_SIZE) : rc.Top;
+            int width = (edge == RectangleEdge.Left || edge == RectangleEdge.Right) ? WINDOW_STRIP_SIZE : rc.Width;
+            int height = (edge == RectangleEdge.Left || edge == RectangleEdge.Right) ? rc.Height : WINDOW_STRIP_SIZE;
 
             var windowsApi = new WindowsApi();
 

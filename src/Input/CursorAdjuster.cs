@@ -14,7 +14,7 @@ namespace Brimerix.Input
         }
 
         /// <summary>
-        /// Left and Right keep X fixed on that edge and carry the coordinate as Y; Top and Buttom
+        /// Left and Right keep X fixed on that edge and carry the coordinate as Y; Top and Bottom
         /// carry it as X.
         /// </summary>
         public Point AdjustOnPc(RectangleEdge edge, int coordinate)
@@ -30,10 +30,10 @@ namespace Brimerix.Input
                     // Right is Left + Width, so this X sits one past the last pixel column; Bottom
                     // below behaves the same way.
                     return new Point(_screen.ScreenRectangle.Right, normalizedCoordinate);
-                case RectangleEdge.Buttom:
+                case RectangleEdge.Bottom:
                     return new Point(normalizedCoordinate, _screen.ScreenRectangle.Bottom);
                 case RectangleEdge.Top:
-                // Any edge value other than Left, Right or Buttom also lands here and maps onto
+                // Any edge value other than Left, Right or Bottom also lands here and maps onto
                 // the top edge.
                 default:
                     return new Point(normalizedCoordinate, _screen.ScreenRectangle.Top);
@@ -43,7 +43,7 @@ namespace Brimerix.Input
         private int NormalizeCoordinate(RectangleEdge edge, int coordinate)
         {
             // (left, right) : normalize y value 
-            // (top, buttom) : normalize x value
+            // (top, bottom) : normalize x value
 
             if (edge == RectangleEdge.Left || edge == RectangleEdge.Right)
             {
@@ -58,7 +58,7 @@ namespace Brimerix.Input
                     return _screen.ScreenRectangle.Top;
                 }
             }
-            else if (edge == RectangleEdge.Top || edge == RectangleEdge.Buttom)
+            else if (edge == RectangleEdge.Top || edge == RectangleEdge.Bottom)
             {
                 if (coordinate > _screen.ScreenRectangle.Right)
                 {

@@ -26,21 +26,21 @@ namespace Brimerix.Input
         }
 
         /// <summary>
-        /// Clamps a coordinate along the edge to the bounds of the capturing screen: y for LEFT or
-        /// RIGHT, x for TOP or BOTTOM. Bottom and Right are exclusive bounds of Rectangle, so a
+        /// Clamps a coordinate along the edge to the bounds of the capturing screen: y for Left or
+        /// Right, x for Top or Bottom. Bottom and Right are exclusive bounds of Rectangle, so a
         /// coordinate at or past them becomes the last pixel.
         /// </summary>
         public int ClipCoordinate(RectangleEdge edge, int coordinate)
         {
             switch (edge)
             {
-                case RectangleEdge.LEFT:
-                case RectangleEdge.RIGHT:
+                case RectangleEdge.Left:
+                case RectangleEdge.Right:
                     if (coordinate >= _screen.ScreenRectangle.Bottom) return _screen.ScreenRectangle.Bottom - 1;
                     if (coordinate < _screen.ScreenRectangle.Top) return _screen.ScreenRectangle.Top;
                     break;
-                case RectangleEdge.TOP:
-                case RectangleEdge.BOTTOM:
+                case RectangleEdge.Top:
+                case RectangleEdge.Bottom:
                     if (coordinate >= _screen.ScreenRectangle.Right) return _screen.ScreenRectangle.Right - 1;
                     if (coordinate < _screen.ScreenRectangle.Left) return _screen.ScreenRectangle.Left;
                     break;

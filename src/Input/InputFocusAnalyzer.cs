@@ -73,14 +73,14 @@ namespace Brimerix.Input
                             exitPositionX = 0;
                             exitPositionY = (float)(currentY - _screen.ScreenRectangle.Top) / (float)_screen.ScreenRectangle.Height;
                             break;
-                        case RectangleEdge.Down:
+                        case RectangleEdge.Bottom:
                             exit = ((currentY > _screen.ScreenRectangle.Bottom) &&
                                 (currentX > _screen.ScreenRectangle.Left) &&
                                 (currentX < _screen.ScreenRectangle.Right));
                             exitPositionX = (float)(currentX - _screen.ScreenRectangle.Left) / (float)_screen.ScreenRectangle.Width;
                             exitPositionY = 1;
                             break;
-                        case RectangleEdge.Up:
+                        case RectangleEdge.Top:
                             exit = ((currentY < _screen.ScreenRectangle.Top) &&
                                 (currentX > _screen.ScreenRectangle.Left) &&
                                 (currentX < _screen.ScreenRectangle.Right));
