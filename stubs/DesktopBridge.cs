@@ -10,12 +10,9 @@ namespace SwigDesktopBridge
     public enum level_enum
     {
         debug = 1,
-        DEBUG = debug,
         info = 2,
         warning = 3,
-        WARN = warning,
         error = 4,
-        Error = error,
     }
 }
 

@@ -90,42 +90,42 @@ namespace Brimerix.Input
             ValueSet param1;
             if (!message.TryGetValueTyped("param1", out param1))
             {
-                Logger.Log(level_enum.Error, "No param1");
+                Logger.Log(level_enum.error, "No param1");
                 return;
             }
 
             int algorithm;
             if (!param1.TryGetValueTyped("value", out algorithm))
             {
-                Logger.Log(level_enum.Error, "No param1  value");
+                Logger.Log(level_enum.error, "No param1  value");
                 return;
             }
 
             ValueSet param3;
             if (!message.TryGetValueTyped("param3", out param3))
             {
-                Logger.Log(level_enum.Error, "No param3");
+                Logger.Log(level_enum.error, "No param3");
                 return;
             }
 
             int clip;
             if (!param3.TryGetValueTyped("value", out clip))
             {
-                Logger.Log(level_enum.Error, "No param3 value");
+                Logger.Log(level_enum.error, "No param3 value");
                 return;
             }
 
             ValueSet param4;
             if (!message.TryGetValueTyped("param4", out param4))
             {
-                Logger.Log(level_enum.Error, "No param4");
+                Logger.Log(level_enum.error, "No param4");
                 return;
             }
 
             double clip2;
             if (!param4.TryGetValueTyped("value", out clip2))
             {
-                Logger.Log(level_enum.Error, "No param4 value");
+                Logger.Log(level_enum.error, "No param4 value");
                 return;
             }
 
@@ -140,14 +140,14 @@ namespace Brimerix.Input
                 ValueSet param2;
                 if (!message.TryGetValueTyped("param2", out param2))
                 {
-                    Logger.Log(level_enum.Error, "No param2");
+                    Logger.Log(level_enum.error, "No param2");
                     return;
                 }
 
                 IReadOnlyList<double> value;
                 if (!param2.TryGetValueTyped("value", out value))
                 {
-                    Logger.Log(level_enum.Error, "No param2 value");
+                    Logger.Log(level_enum.error, "No param2 value");
                     return;
                 }
 
@@ -171,14 +171,14 @@ namespace Brimerix.Input
                 ValueSet param2;
                 if (!message.TryGetValueTyped("param2", out param2))
                 {
-                    Logger.Log(level_enum.Error, "No param2");
+                    Logger.Log(level_enum.error, "No param2");
                     return;
                 }
 
                 IReadOnlyList<object> coefs;
                 if (!param2.TryGetValueTyped("value", out coefs))
                 {
-                    Logger.Log(level_enum.Error, "No value");
+                    Logger.Log(level_enum.error, "No value");
                     return;
                 }
 
@@ -222,7 +222,7 @@ namespace Brimerix.Input
             if (!message.TryGetValueTyped("param1", out param1) ||
                 !param1.TryGetValueTyped("value", out width))
             {
-                Logger.Log(level_enum.Error, "No param1");
+                Logger.Log(level_enum.error, "No param1");
                 return;
             }
 
@@ -231,7 +231,7 @@ namespace Brimerix.Input
             if (!message.TryGetValueTyped("param2", out param2) ||
                 !param2.TryGetValueTyped("value", out height))
             {
-                Logger.Log(level_enum.Error, "No param2");
+                Logger.Log(level_enum.error, "No param2");
                 return;
             }
 
@@ -240,7 +240,7 @@ namespace Brimerix.Input
             if (!message.TryGetValueTyped("param3", out param3) ||
                 !param3.TryGetValueTyped("value", out dpi))
             {
-                Logger.Log(level_enum.Error, "No param3");
+                Logger.Log(level_enum.error, "No param3");
                 return;
             }
 
@@ -249,7 +249,7 @@ namespace Brimerix.Input
             if (!message.TryGetValueTyped("param4", out param4) ||
                 !param4.TryGetValueTyped("value", out eventsClip))
             {
-                Logger.Log(level_enum.Error, "No param4");
+                Logger.Log(level_enum.error, "No param4");
                 return;
             }
 

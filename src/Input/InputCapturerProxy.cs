@@ -64,44 +64,44 @@ namespace Brimerix.Input
                                 {
                                 if (!message.TryGetValueTyped<ValueSet>("param1", out ValueSet remoteAddressVs))
                                 {
-                                    Logger.Log(level_enum.WARN, "No param1");
+                                    Logger.Log(level_enum.warning, "No param1");
                                     break;
                                 }
                                 // Despite the log text, this value is a bool telling the sender
                                 // whether the paired phone is iOS.
                                 if (!remoteAddressVs.TryGetValueTyped<bool>("value", out bool isIos))
                                 {
-                                    Logger.Log(level_enum.WARN, "No address in value");
+                                    Logger.Log(level_enum.warning, "No address in value");
                                     break;
                                 }
                                 if (!message.TryGetValueTyped<ValueSet>("param2", out ValueSet edgeVs))
                                 {
-                                    Logger.Log(level_enum.WARN, "No param2");
+                                    Logger.Log(level_enum.warning, "No param2");
                                     break;
                                 }
                                 if (!edgeVs.TryGetValueTyped<int>("value", out int localEdge))
                                 {
-                                    Logger.Log(level_enum.WARN, "No edge in value");
+                                    Logger.Log(level_enum.warning, "No edge in value");
                                     break;
                                 }
                                 if (!message.TryGetValueTyped<ValueSet>("param3", out ValueSet screenEdge2Vs))
                                 {
-                                    Logger.Log(level_enum.WARN, "No param3");
+                                    Logger.Log(level_enum.warning, "No param3");
                                     break;
                                 }
                                 if (!screenEdge2Vs.TryGetValueTyped<int>("value", out int remoteEdge))
                                 {
-                                    Logger.Log(level_enum.WARN, "No edge in value");
+                                    Logger.Log(level_enum.warning, "No edge in value");
                                     break;
                                 }
                                 if (!message.TryGetValueTyped<ValueSet>("param4", out ValueSet wakeupTimeoutVs))
                                 {
-                                    Logger.Log(level_enum.WARN, "No param4");
+                                    Logger.Log(level_enum.warning, "No param4");
                                     break;
                                 }
                                 if (!wakeupTimeoutVs.TryGetValueTyped<int>("value", out int wakeupTimeout))
                                 {
-                                    Logger.Log(level_enum.WARN, "No wakeupTimeout in value");
+                                    Logger.Log(level_enum.warning, "No wakeupTimeout in value");
                                     break;
                                 }
                                 // The edge ints are cast to RectangleEdge unchecked, so an
@@ -136,12 +136,12 @@ namespace Brimerix.Input
                         {
                             if (!message.TryGetValueTyped<ValueSet>("param1", out ValueSet modifiersVs))
                             {
-                                Logger.Log(level_enum.WARN, "No param1");
+                                Logger.Log(level_enum.warning, "No param1");
                                 break;
                             }
                             if (!modifiersVs.TryGetValueTyped<ValueSet>("value", out ValueSet modifiers))
                             {
-                                Logger.Log(level_enum.WARN, "No modifiers in value");
+                                Logger.Log(level_enum.warning, "No modifiers in value");
                                 break;
                             }
                             // The modifier flags are optional and default to false when missing;
@@ -151,14 +151,14 @@ namespace Brimerix.Input
                             modifiers.TryGetValueTyped<bool>("Alt", out bool alt);
                             if (!modifiers.TryGetValueTyped<int>("KeyCode", out int keyCode))
                             {
-                                Logger.Log(level_enum.WARN, "No keyCode in value");
+                                Logger.Log(level_enum.warning, "No keyCode in value");
                                 break;
                             }
                             // A shortcut with no modifier and key code 0 would be empty, so it is
                             // rejected.
                             if (!shift && !control && !alt && keyCode == 0)
                             {
-                                Logger.Log(level_enum.WARN, "No modifiers in list");
+                                Logger.Log(level_enum.warning, "No modifiers in list");
                                 break;
                             }
                             // The capturer is only touched on the BtThreading context, the same
@@ -175,23 +175,23 @@ namespace Brimerix.Input
                             // process priority 
                             if (!message.TryGetValueTyped<ValueSet>("param1", out ValueSet processPriorityVs))
                             {
-                                Logger.Log(level_enum.WARN, "No param1");
+                                Logger.Log(level_enum.warning, "No param1");
                                 break;
                             }
                             if (!processPriorityVs.TryGetValueTyped<int>("value", out int processPriority))
                             {
-                                Logger.Log(level_enum.WARN, "No processPriority in value");
+                                Logger.Log(level_enum.warning, "No processPriority in value");
                                 break;
                             }
                             // thread priority 
                             if (!message.TryGetValueTyped<ValueSet>("param2", out ValueSet threadPriorityVs))
                             {
-                                Logger.Log(level_enum.WARN, "No param2");
+                                Logger.Log(level_enum.warning, "No param2");
                                 break;
                             }
                             if (!threadPriorityVs.TryGetValueTyped<int>("value", out int threadPriority))
                             {
-                                Logger.Log(level_enum.WARN, "No threadPriority in value");
+                                Logger.Log(level_enum.warning, "No threadPriority in value");
                                 break;
                             }
                             await BtThreading.PostAsync(async () =>

@@ -102,7 +102,7 @@ namespace Brimerix.Input
                         }
                         else
                         {
-                            Logger.Log(SwigDesktopBridge.level_enum.WARN, "Failed to start sending mouse");
+                            Logger.Log(level_enum.warning, "Failed to start sending mouse");
                         }
                     }
                 }
@@ -123,7 +123,7 @@ namespace Brimerix.Input
                 }
                 else
                 {
-                    Logger.Log(SwigDesktopBridge.level_enum.WARN, "Failed to start sending keyboard");
+                    Logger.Log(level_enum.warning, "Failed to start sending keyboard");
                 }
             }
             else if (!_sender.SendingMouse && _sender.SendingKeyboard)

@@ -136,7 +136,7 @@ namespace Brimerix.Threading
             }
             if (VERBOSE)
             {
-                Logger.Log(level_enum.DEBUG, $@"added task id: {task.Id} ({_pendingTasks.Count} pending), dispatcher id: {_threadUniqueId}");
+                Logger.Log(level_enum.debug, $@"added task id: {task.Id} ({_pendingTasks.Count} pending), dispatcher id: {_threadUniqueId}");
             }
         }
 
@@ -148,7 +148,7 @@ namespace Brimerix.Threading
             }
             if (VERBOSE)
             {
-                Logger.Log(level_enum.DEBUG, $@"removed task id: {task.Id} dispatcher id: {_threadUniqueId}");
+                Logger.Log(level_enum.debug, $@"removed task id: {task.Id} dispatcher id: {_threadUniqueId}");
             }
         }
 
@@ -176,13 +176,13 @@ namespace Brimerix.Threading
 
                 if (VERBOSE)
                 {
-                    Logger.Log(level_enum.DEBUG, $@"before waiting task exception? {exception}, status: {task.Status}, id: {task.Id} dispatcher id: {_threadUniqueId}");
+                    Logger.Log(level_enum.debug, $@"before waiting task exception? {exception}, status: {task.Status}, id: {task.Id} dispatcher id: {_threadUniqueId}");
                 }
                 await task;
 
                 if (VERBOSE)
                 {
-                    Logger.Log(level_enum.DEBUG, $@"after waiting task dispatcher id: {_threadUniqueId}");
+                    Logger.Log(level_enum.debug, $@"after waiting task dispatcher id: {_threadUniqueId}");
                 }
             }
 
