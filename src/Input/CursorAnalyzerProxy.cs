@@ -122,8 +122,8 @@ namespace Brimerix.Input
                 return;
             }
 
-            double clip2;
-            if (!param4.TryGetValueTyped("value", out clip2))
+            double absoluteMaxJump;
+            if (!param4.TryGetValueTyped("value", out absoluteMaxJump))
             {
                 Logger.Log(level_enum.error, "No param4 value");
                 return;
@@ -159,11 +159,11 @@ namespace Brimerix.Input
                 Dictionary<SamplesKey, Point> pixelToCoordinatesMap = SampledCursorAlgorithm.FormatSamples(valuesList);
                 // The reversed algorithm below reads the current cursor plane, so SetCursorPlane
                 // should come before this message.
-                _algorithm = new SampledCursorAlgorithm(pixelToCoordinatesMap, clip2);
+                _algorithm = new SampledCursorAlgorithm(pixelToCoordinatesMap, absoluteMaxJump);
 
                 // second algorithm: coordinate to pixel
                 SortedDictionary<double, int> pixelToCoordinatesReversedMap = SampledCursorReversedAlgorithm.FormatSamplesToSingleAxisMap(valuesList);
-                var algorithmReversed = new SampledCursorReversedAlgorithm(_remoteCursorPlane, pixelToCoordinatesReversedMap, clip2);
+                var algorithmReversed = new SampledCursorReversedAlgorithm(_remoteCursorPlane, pixelToCoordinatesReversedMap, absoluteMaxJump);
                 _mouseTransitioner.SetAlgorithm(algorithmReversed);
             }
             else if (algorithm == 1) // "function"

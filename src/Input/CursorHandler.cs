@@ -15,6 +15,8 @@ namespace Brimerix.Input
     public class CursorHandler : ICursorHandler
     {
         private const int CURSOR_VISIBILITY_RETRIES = 10;
+        // SetPos covers a long distance in about this many steps.
+        private const int SET_POS_STEPS = 10;
         private readonly ICapturingWindow _capturingWindow;
         private readonly INeighboringScreen _screen;
         private readonly IWindowsApi _windowsApi;
@@ -147,8 +149,8 @@ namespace Brimerix.Input
                 return;
             }
 
-            CursorReference.POINT rc;
-            if (!_windowsApi.GetCursorPos(out rc))
+            CursorReference.POINT cursorPos;
+            if (!_windowsApi.GetCursorPos(out cursorPos))
             {
                 Logger.Log(level_enum.error, $"Failed to get cursor pos. Error = {Marshal.GetLastWin32Error()}");
                 return;
@@ -157,9 +159,9 @@ namespace Brimerix.Input
             var inputs = new List<CursorReference.INPUT>();
             // Step size is at least 50 pixels, or about a tenth of the distance plus one, either way.
             // Example: moving x from 100 to 1100 gives max(50, 101) = 101, which takes 10 steps.
-            int maxMove = Math.Max(50, x.HasValue ? Math.Abs(x.Value - rc.x) / CURSOR_VISIBILITY_RETRIES + 1 : Math.Abs(y.Value - rc.y) / CURSOR_VISIBILITY_RETRIES + 1);
-            Logger.Log($"Current cursor pos is ({rc.x}, {rc.y}). MaxMove={maxMove}");
-            int dest = x.HasValue ? rc.x : rc.y;
+            int maxMove = Math.Max(50, x.HasValue ? Math.Abs(x.Value - cursorPos.x) / SET_POS_STEPS + 1 : Math.Abs(y.Value - cursorPos.y) / SET_POS_STEPS + 1);
+            Logger.Log($"Current cursor pos is ({cursorPos.x}, {cursorPos.y}). MaxMove={maxMove}");
+            int dest = x.HasValue ? cursorPos.x : cursorPos.y;
 
             do
             {
@@ -167,8 +169,8 @@ namespace Brimerix.Input
                 // Absolute SendInput coordinates are normalized to 0..65535 across the screen, so
                 // 960 on a 1920-wide screen gives 32767. This uses ScreenRectangle's size only,
                 // not its offset.
-                int dx = x.HasValue ? (dest * 65535) / _screen.ScreenRectangle.Width : (rc.x * 65535) / _screen.ScreenRectangle.Width;
-                int dy = y.HasValue ? (dest * 65535) / _screen.ScreenRectangle.Height : (rc.y * 65535) / _screen.ScreenRectangle.Height;
+                int dx = x.HasValue ? (dest * 65535) / _screen.ScreenRectangle.Width : (cursorPos.x * 65535) / _screen.ScreenRectangle.Width;
+                int dy = y.HasValue ? (dest * 65535) / _screen.ScreenRectangle.Height : (cursorPos.y * 65535) / _screen.ScreenRectangle.Height;
                 inputs.Add(new CursorReference.INPUT
                 {
                     type = CursorReference.InputType.INPUT_MOUSE,

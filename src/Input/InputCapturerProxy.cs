@@ -62,34 +62,32 @@ namespace Brimerix.Input
                                 // after the try is still sent.
                                 do
                                 {
-                                if (!message.TryGetValueTyped<ValueSet>("param1", out ValueSet remoteAddressVs))
+                                if (!message.TryGetValueTyped<ValueSet>("param1", out ValueSet isIosVs))
                                 {
                                     Logger.Log(level_enum.warning, "No param1");
                                     break;
                                 }
-                                // Despite the log text, this value is a bool telling the sender
-                                // whether the paired phone is iOS.
-                                if (!remoteAddressVs.TryGetValueTyped<bool>("value", out bool isIos))
+                                if (!isIosVs.TryGetValueTyped<bool>("value", out bool isIos))
                                 {
-                                    Logger.Log(level_enum.warning, "No address in value");
+                                    Logger.Log(level_enum.warning, "No isIos in value");
                                     break;
                                 }
-                                if (!message.TryGetValueTyped<ValueSet>("param2", out ValueSet edgeVs))
+                                if (!message.TryGetValueTyped<ValueSet>("param2", out ValueSet localEdgeVs))
                                 {
                                     Logger.Log(level_enum.warning, "No param2");
                                     break;
                                 }
-                                if (!edgeVs.TryGetValueTyped<int>("value", out int localEdge))
+                                if (!localEdgeVs.TryGetValueTyped<int>("value", out int localEdge))
                                 {
                                     Logger.Log(level_enum.warning, "No edge in value");
                                     break;
                                 }
-                                if (!message.TryGetValueTyped<ValueSet>("param3", out ValueSet screenEdge2Vs))
+                                if (!message.TryGetValueTyped<ValueSet>("param3", out ValueSet remoteEdgeVs))
                                 {
                                     Logger.Log(level_enum.warning, "No param3");
                                     break;
                                 }
-                                if (!screenEdge2Vs.TryGetValueTyped<int>("value", out int remoteEdge))
+                                if (!remoteEdgeVs.TryGetValueTyped<int>("value", out int remoteEdge))
                                 {
                                     Logger.Log(level_enum.warning, "No edge in value");
                                     break;

@@ -64,10 +64,10 @@ namespace Brimerix.Input
 
                 case "StopSendingMouse":
                     {
-                        if (message.TryGetValueTyped("param1", out ValueSet checkValue))
+                        if (message.TryGetValueTyped("param1", out ValueSet coordinateVs))
                         {
                             // A missing coordinate reaches the common reply below as a failure.
-                            if (!checkValue.TryGetValueTyped("value", out double coordinate))
+                            if (!coordinateVs.TryGetValueTyped("value", out double coordinate))
                             {
                                 Logger.Log(level_enum.error, $"No coordinate in value");
                                 ok = false;
@@ -88,21 +88,21 @@ namespace Brimerix.Input
                 // Every path in this case returns without sending any response.
                 case "SetPriorities":
                     {
-                        if (message.TryGetValueTyped("param1", out ValueSet priorities))
+                        if (message.TryGetValueTyped("param1", out ValueSet processPriorityVs))
                         {
                             // Both priorities arrive as integers and are cast to the enums with no
                             // range check.
-                            if (!priorities.TryGetValueTyped("value", out int processPriority))
+                            if (!processPriorityVs.TryGetValueTyped("value", out int processPriority))
                             {
                                 Logger.Log(level_enum.error, $"No processPriority in value");
                                 return;
                             }
-                            if (!message.TryGetValueTyped("param2", out ValueSet values))
+                            if (!message.TryGetValueTyped("param2", out ValueSet threadPriorityVs))
                             {
                                 Logger.Log(level_enum.error, $"No param2");
                                 return;
                             }
-                            if (!values.TryGetValueTyped("value", out int threadPriority))
+                            if (!threadPriorityVs.TryGetValueTyped("value", out int threadPriority))
                             {
                                 Logger.Log(level_enum.error, $"No threadPriority in value");
                                 return;

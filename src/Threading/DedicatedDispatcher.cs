@@ -74,7 +74,7 @@ namespace Brimerix.Threading
             // Tracked before it is queued, so the item cannot remove itself before it is added.
             AddPendingTask(taskCompletion.Task);
             // TryEnqueue returns false when the queue is shutting down; the item then never runs.
-            var task = _dispatcher.DispatcherQueue.TryEnqueue(async () =>
+            var enqueued = _dispatcher.DispatcherQueue.TryEnqueue(async () =>
             {
                 try
                 {
@@ -107,7 +107,7 @@ namespace Brimerix.Threading
                 }
             });
 
-            if (!task)
+            if (!enqueued)
             {
                 RemovePendingTask(taskCompletion.Task);
                 if (_serializeInvocationsAndErrorPropagation)
