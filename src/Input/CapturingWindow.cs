@@ -154,9 +154,8 @@ namespace Brimerix.Input
             const uint SWP_NOZORDER = 0x0004;
             const uint SWP_SHOWWINDOW = 0x0040;
 
-            // The flags are distinct bits, so adding them equals OR-ing them. SWP_NOZORDER keeps
-            // the z-order, so the HWND_TOP argument is ignored.
-            if (!windowsApi.SetWindowPos(Handle, HWND_TOP, left, top, width, height, SWP_NOZORDER + SWP_SHOWWINDOW))
+            // SWP_NOZORDER keeps the z-order, so the HWND_TOP argument is ignored.
+            if (!windowsApi.SetWindowPos(Handle, HWND_TOP, left, top, width, height, SWP_NOZORDER | SWP_SHOWWINDOW))
             {
                 Logger.Log(level_enum.error, $"SetWindowPos failed with error {Marshal.GetLastWin32Error()}");
                 throw new Exception("SetWindowPos failed");

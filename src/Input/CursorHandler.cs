@@ -103,7 +103,7 @@ namespace Brimerix.Input
                 if (count >= 0)
                 {
                     Logger.Log($"Cursor shown after {n + 1} attempts. Ref count = {count}");
-                    var res = IsCursorHidden();
+                    IsCursorHidden();
                     return;
                 }
             }

@@ -23,9 +23,6 @@ namespace Brimerix.Input
     public class DriverIpcHandler : BaseAppServiceMessageHandler
     {
 
-        private const string HID_DRIVER_NAME = "Hid";
- 
-
         private readonly BluetoothPeerManager _btPeerManager;
   
 
@@ -72,7 +69,7 @@ namespace Brimerix.Input
                     await HandleGetBuildVersion(driverName, response);
                     break;
                 default:
-                    Logger.Log(level_enum.error, "Unspported function " + fn);
+                    Logger.Log(level_enum.error, "Unsupported function " + fn);
                     break;
             }
         }
@@ -86,14 +83,14 @@ namespace Brimerix.Input
             Func<ValueSet, Task> response)
         {
             Swig.common.error_code ec = null;
-            if (driverName == HID_DRIVER_NAME)
+            if (driverName == DriverVerifierConstants.HID_DRIVER_NAME)
             {
                  ec = _btPeerManager.verifyHidDriverVersion();
             }
             Logger.Log($"verify {driverName} driver, result={ec?.value()}");
             var replymsg = new ValueSet
             {
-                { "result", ec != null ? (int)ec.value() : -1 }
+                { "result", ec != null ? ec.value() : -1 }
             };
             await response(replymsg);
             ec?.Dispose();

@@ -64,27 +64,27 @@ namespace Brimerix.Input
                             exitPositionX = 1;
                             // Entry point as a fraction along the edge from the screen's Top, e.g.
                             // y 540 on a 1080-high screen at 0 gives 0.5.
-                            exitPositionY = (float)(currentY - _screen.ScreenRectangle.Top) / (float)_screen.ScreenRectangle.Height;
+                            exitPositionY = (float)(currentY - _screen.ScreenRectangle.Top) / _screen.ScreenRectangle.Height;
                             break;
                         case RectangleEdge.Left:
                             exit = ((currentX < _screen.ScreenRectangle.Left) &&
                                 (currentY > _screen.ScreenRectangle.Top) &&
                                 (currentY < _screen.ScreenRectangle.Bottom));
                             exitPositionX = 0;
-                            exitPositionY = (float)(currentY - _screen.ScreenRectangle.Top) / (float)_screen.ScreenRectangle.Height;
+                            exitPositionY = (float)(currentY - _screen.ScreenRectangle.Top) / _screen.ScreenRectangle.Height;
                             break;
                         case RectangleEdge.Bottom:
                             exit = ((currentY > _screen.ScreenRectangle.Bottom) &&
                                 (currentX > _screen.ScreenRectangle.Left) &&
                                 (currentX < _screen.ScreenRectangle.Right));
-                            exitPositionX = (float)(currentX - _screen.ScreenRectangle.Left) / (float)_screen.ScreenRectangle.Width;
+                            exitPositionX = (float)(currentX - _screen.ScreenRectangle.Left) / _screen.ScreenRectangle.Width;
                             exitPositionY = 1;
                             break;
                         case RectangleEdge.Top:
                             exit = ((currentY < _screen.ScreenRectangle.Top) &&
                                 (currentX > _screen.ScreenRectangle.Left) &&
                                 (currentX < _screen.ScreenRectangle.Right));
-                            exitPositionX = (float)(currentX - _screen.ScreenRectangle.Left) / (float)_screen.ScreenRectangle.Width;
+                            exitPositionX = (float)(currentX - _screen.ScreenRectangle.Left) / _screen.ScreenRectangle.Width;
                             exitPositionY = 0;
                             break;
                     }

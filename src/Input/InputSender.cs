@@ -377,7 +377,7 @@ namespace Brimerix.Input
         {
             // Example with 3 lines: a delta of 120 is sent as 3, -5 as -3, and 2 stays 2.
             int lines = (int)_scrollLines;
-            // the driver requires normlaziation of the amount of the mouse
+            // the driver requires normalization of the amount of the mouse
             // scroll to [-lines..lines]
             int normalizedDelta = delta > lines ? lines :
                                     delta < -lines ? -lines : delta;
