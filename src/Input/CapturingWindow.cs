@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Forms;
 using System.Windows.Interop;
 using Brimerix.Geometry;
-using Brimerix.Input;
 using Brimerix.UiCommon;
 using Brimerix.Win32;
 using Linearstar.Windows.RawInput;

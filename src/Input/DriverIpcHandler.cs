@@ -1,16 +1,11 @@
-using Linearstar.Windows.RawInput;
 using System;
-using System.Windows.Forms;
-using System.Windows;
 using Brimerix.UiCommon;
-using Brimerix.Swig;
 using Brimerix.Errors;
 using Brimerix.Ipc;
 using System.Threading.Tasks;
 using Windows.Foundation.Collections;
 using Brimerix.AppService;
 using Brimerix.Collections;
-using System.Runtime.InteropServices.ComTypes;
 using WebphoneBtPwa.WebObjects.Drivers;
 using Brimerix.Swig.bluetooth;
 

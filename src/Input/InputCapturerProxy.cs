@@ -2,8 +2,6 @@ using Brimerix.Bluetooth.Threading;
 using Brimerix.Collections;
 using Brimerix.Geometry;
 using Brimerix.Ipc;
-using Brimerix.UiCommon;
-using SwigDesktopBridge;
 using System;
 using System.Diagnostics;
 using System.Threading.Tasks;

@@ -1,19 +1,12 @@
-using Brimerix.AppService;
-using Brimerix.Collections;
-using Brimerix.Ipc;
 using Brimerix.UiCommon;
 using System;
-using Windows.Foundation.Collections;
 using static Brimerix.Bluetooth.Threading.BtThreading;
 using System.Diagnostics;
 using System.Runtime.InteropServices;
 using static Brimerix.Win32.WinFunctions;
 using System.Threading;
-using Brimerix.Threading;
 using System.Timers;
-using static InputPassthrough.VirtualVkKeyboard;
 using Brimerix.InputWrapper;
-using Brimerix.Win32.Hooks;
 using Brimerix.Swig.input;
 
 namespace Brimerix.Input

@@ -8,11 +8,7 @@ using System.Threading.Tasks;
 using Windows.Foundation.Collections;
 using static Brimerix.Bluetooth.Threading.BtThreading;
 using System.Diagnostics;
-using static Brimerix.Win32.WinFunctions;
-using static InputPassthrough.VirtualVkKeyboard;
-using InputPassthrough;
 using System.Threading;
-using Brimerix.Threading;
 
 namespace Brimerix.Input
 {

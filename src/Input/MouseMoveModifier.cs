@@ -1,4 +1,3 @@
-using Linearstar.Windows.RawInput.Native;
 using System;
 
 namespace Brimerix.Input

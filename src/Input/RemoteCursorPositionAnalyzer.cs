@@ -1,7 +1,6 @@
 using Brimerix.Geometry;
 using Brimerix.UiCommon;
 using System;
-using System.Linq;
 using System.Windows;
 
 namespace Brimerix.Input

@@ -1,7 +1,6 @@
 #pragma warning disable 1998
 using System;
 using System.Collections.Generic;
-using System.Runtime.InteropServices.WindowsRuntime;
 using System.Threading;
 using System.Threading.Tasks;
 using Brimerix.UiCommon;
