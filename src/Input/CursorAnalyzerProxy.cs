@@ -236,9 +236,9 @@ namespace Brimerix.Input
             }
 
             ValueSet param3;
-            double dpi;
+            double scale;
             if (!message.TryGetValueTyped("param3", out param3) ||
-                !param3.TryGetValueTyped("value", out dpi))
+                !param3.TryGetValueTyped("value", out scale))
             {
                 Logger.Log(level_enum.error, "No param3");
                 return;
@@ -253,11 +253,11 @@ namespace Brimerix.Input
                 return;
             }
 
-            // Because dpi is a double, the sizes are divided as doubles and then truncated. With
-            // width 1920, height 1080, dpi 1.5 and eventsClip 30, this gives 1280 by 720 and a
-            // clip of 20.0. With dpi 0, the double division gives infinity, and the int cast of
+            // Because scale is a double, the sizes are divided as doubles and then truncated. With
+            // width 1920, height 1080, scale 1.5 and eventsClip 30, this gives 1280 by 720 and a
+            // clip of 20.0. With scale 0, the double division gives infinity, and the int cast of
             // that result is not a usable size.
-            _remoteCursorPlane.Update(width, height, dpi, (int)(width / dpi), (int)(height / dpi), eventsClip / dpi);
+            _remoteCursorPlane.Update(width, height, scale, (int)(width / scale), (int)(height / scale), eventsClip / scale);
             Logger.Log($"RemoteCursorPlane={_remoteCursorPlane}");
         }
 
